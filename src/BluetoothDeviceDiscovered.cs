@@ -1,0 +1,3 @@
+using Plugin.BLE.Abstractions.Contracts;
+
+public delegate void BluetoothDeviceDiscovered(IDevice device);

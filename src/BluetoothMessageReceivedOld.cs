@@ -1,0 +1,3 @@
+using Balloons.Model;
+
+public delegate void BluetoothMessageReceivedOld(string[] datas, Coordinate coordinate);

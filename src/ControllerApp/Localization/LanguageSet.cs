@@ -1,0 +1,8 @@
+namespace ControllerApp.Localization
+{
+    public enum LanguageSet
+    {
+        enUS,
+        huHU
+    }
+}

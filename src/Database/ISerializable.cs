@@ -1,0 +1,8 @@
+namespace Balloons.Database
+{
+    public interface ISerializable
+    {
+        string Serialize();
+    }
+
+}

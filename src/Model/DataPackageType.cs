@@ -1,0 +1,10 @@
+namespace Balloons.Model
+{
+    public enum DataPackageType
+    {
+        Bluetooth,
+        Device
+    }
+
+    public delegate void OnLocationUpdated();
+}

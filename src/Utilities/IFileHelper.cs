@@ -1,0 +1,8 @@
+namespace Balloons.Utilities
+{
+    public interface IFileHelper
+    {
+        string GetLocalFilePath(string filename);
+        string GetDocuments();
+    }
+}
