@@ -75,7 +75,7 @@ namespace Balloons.Model
         }
 
         private double _pressure;
-        [JsonProperty(PropertyName = "tem")]
+        [JsonProperty(PropertyName = "pre")]
         public double Pressure
         {
             get => _pressure;
