@@ -12,7 +12,7 @@ namespace Balloons.Utilities
 {
     public static class Network
     {
-        private static readonly string _baseUri = "https://tracking-api.example:3012/v1/";
+        private static readonly string _baseUri = Environment.GetEnvironmentVariable("BALLOONS_SERVER") ?? "https://tracking-api.example:3012/v1/";
         private static readonly string _loginUrlSuffix = "users/login";
         private static readonly string _uploadDataUrlSuffix = "upload";
         private static HttpClient _client = new HttpClient();
