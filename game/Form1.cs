@@ -468,5 +468,139 @@ void ZoomPaint()
 {
 } //ZoomPaint
 
+void Form1_PlaceBalloon(int i)
+{
+  Point p = Form1_GetRandPoint(ClientRectangle);
+
+  pBaloonCenter[i]   = p;
+  pBalloonRadius[i]  = Form1_GetRandRadius(ClientRectangle,p.X,p.Y);
+} //Form1_PlaceBalloon
+
+bool Form1_IsUp(int i)
+{
+  return i >= 0 && i < 35 && pBaloonCenter[i] is Point p && p != new Point(-1,-1);
+} //Form1_IsUp
+
+Rectangle Form1_BalloonRect(int i)
+{
+  Point p = (Point)pBaloonCenter[i];
+  int   r = (int)pBalloonRadius[i];
+
+  return new Rectangle(p.X-r,p.Y-r,2*r,2*r);
+} //Form1_BalloonRect
+
+private void Form1_OnSizeChg(object sender, System.EventArgs e)
+{
+  if(ClientRectangle.Width < 1 || ClientRectangle.Height < 1) return;
+
+  // Balloons that no longer fit get a new place inside the window
+  for(int i=0;i<35;i++)
+  {
+    if(Form1_IsUp(i) && !ClientRectangle.Contains(Form1_BalloonRect(i)))
+      Form1_PlaceBalloon(i);
+  }
+  Invalidate();
+} //Form1_OnSizeChg
+
+private void Form1_OnPaint(object sender, System.Windows.Forms.PaintEventArgs e)
+{
+  if(firstime)
+  {
+    for(int i=0;i<35;i++)
+    {
+      Form1_PlaceBalloon(i);
+      pBaloonColor[i] = Color.FromArgb(pRand.Next(256),pRand.Next(256),pRand.Next(256));
+    }
+    topBalloon = 34;
+    firstime   = false;
+  }
+
+  for(int i=0;i<=topBalloon;i++)
+  {
+    if(!Form1_IsUp(i)) continue;
+    Rectangle rr = Form1_BalloonRect(i);
+    using(Brush b = new SolidBrush((Color)pBaloonColor[i]))
+      e.Graphics.FillEllipse(b,rr);
+    e.Graphics.DrawEllipse(Pens.Black,rr);
+  }
+
+  // The balloon to burst next carries the X
+  if(Form1_IsUp(topBalloon))
+  {
+    Rectangle rr = Form1_BalloonRect(topBalloon);
+    rr.Inflate(-rr.Width/4,-rr.Height/4);
+    using(Pen pen = new Pen(Color.Black,4))
+    {
+      e.Graphics.DrawLine(pen,rr.Left,rr.Top,rr.Right,rr.Bottom);
+      e.Graphics.DrawLine(pen,rr.Left,rr.Bottom,rr.Right,rr.Top);
+    }
+  }
+} //Form1_OnPaint
+
+private void Form1_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
+{
+  if(ProgramMode != MODES.RUBBERBAND || !isDrag) return;
+
+  isDrag = false;
+  DrawReversibleFrameProc(RubberRect);
+
+  // The band may have been stretched in any direction
+  Rectangle band = RectangleToClient(Rectangle.FromLTRB(Math.Min(RubberRect.Left,RubberRect.Right),Math.Min(RubberRect.Top,RubberRect.Bottom),
+                                                        Math.Max(RubberRect.Left,RubberRect.Right),Math.Max(RubberRect.Top,RubberRect.Bottom)));
+  RubberRect = new Rectangle();
+
+  if(Form1_IsUp(topBalloon) && band.Contains(Form1_BalloonRect(topBalloon)))
+  {
+    mouseflag = true;
+    Form1_StartClock();
+    Form1_BurstBalloon(topBalloon);
+  }
+} //Form1_MouseUp
+
+private void Form1_ProcessClick(object sender, System.Windows.Forms.MouseEventArgs e)
+{
+  if(!Form1_IsUp(topBalloon)) return;
+
+  Point p = (Point)pBaloonCenter[topBalloon];
+  int   r = (int)pBalloonRadius[topBalloon];
+  int   dx = e.X-p.X;
+  int   dy = e.Y-p.Y;
+
+  if(dx*dx+dy*dy <= r*r)
+  {
+    mouseflag = true;
+    Form1_StartClock();
+    Form1_BurstBalloon(topBalloon);
+  }
+} //Form1_ProcessClick
+
+void Form1_StartClock()
+{
+  if(!firstballoonpopped)
+  {
+    pTimeStart = DateTime.Now;
+    firstballoonpopped = true;
+  }
+} //Form1_StartClock
+
+private void Form1_BurstBalloon(int n)
+{
+  if(n == -1) n = topBalloon;       // Any balloon will do: the one on top
+  if(!Form1_IsUp(n)) return;
+
+  pBurst.Play();
+  pBaloonCenter[n] = new Point(-1,-1);
+  while(topBalloon >= 0 && !Form1_IsUp(topBalloon)) topBalloon--;
+
+  if(topBalloon < 0 && firsttada)   // Last balloon: stop the clock once
+  {
+    firsttada = false;
+    pTimeEnd  = DateTime.Now;
+    Time.Text = ((int)((DateTime)pTimeEnd - (DateTime)pTimeStart).TotalSeconds).ToString();
+    pSmiley.Play();
+  }
+  Invalidate();
+} //Form1_BurstBalloon
+
 }
 }
