@@ -99,7 +99,7 @@ namespace Balloons.Host
                         pending = lines[lines.Length - 1];
                         foreach (string line in lines.Take(lines.Length - 1))
                             if (line.Trim().Length > 0 && !reading.IsCancellationRequested)
-                                OnMessageReceived?.Invoke(line.TrimEnd('\r'));
+                                Device.BeginInvokeOnMainThread(() => OnMessageReceived?.Invoke(line.TrimEnd('\r')));
                     }
                 }
             });

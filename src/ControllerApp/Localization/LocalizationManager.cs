@@ -49,7 +49,7 @@ namespace ControllerApp.Localization
 
         public static string GetString(string key)
         {
-            return _strings[Language].TryGetValue(key, out var text) ? text : key;
+            return _strings[Language].TryGetValue(key, out var text) ? text : $"[{key}]";
         }
     }
 }
