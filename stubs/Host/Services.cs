@@ -44,7 +44,7 @@ namespace Balloons.Host
     {
         public string GetLocalFilePath(string filename) => Path.Combine(Folders.AppData, filename);
 
-        public string GetDocuments() => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        public string GetDocuments() => Directory.CreateDirectory(Path.Combine(Folders.AppData, "Documents")).FullName;
     }
 
     public class Bth : IBth

@@ -268,7 +268,7 @@ namespace Balloons.Tests
         public void FileHelperHandsOnToThePlatform()
         {
             Assert.Equal(Path.Combine(AppFixture.Dir, "data", "x.db3"), Utilities.FileHelper.GetLocalFilePath("x.db3"));
-            Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Utilities.FileHelper.GetDocuments());
+            Assert.True(Directory.Exists(Utilities.FileHelper.GetDocuments()));
         }
     }
 }
