@@ -54,8 +54,6 @@ namespace SimpleJSON
         public JSONArray AsArray => this as JSONArray;
 
         public static implicit operator string(JSONNode node) => node?.Value;
-
-        public override string ToString() => _token?.ToString(Formatting.None) ?? string.Empty;
     }
 
     public class JSONArray : JSONNode

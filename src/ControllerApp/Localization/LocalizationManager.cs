@@ -40,16 +40,16 @@ namespace ControllerApp.Localization
             }
         };
 
-        public static LanguageSet Language { get; private set; } = LanguageSet.enUS;
+        private static LanguageSet _language = LanguageSet.enUS;
 
         public static void Initialize()
         {
-            Language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "hu" ? LanguageSet.huHU : LanguageSet.enUS;
+            _language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "hu" ? LanguageSet.huHU : LanguageSet.enUS;
         }
 
         public static string GetString(string key)
         {
-            return _strings[Language].TryGetValue(key, out var text) ? text : $"[{key}]";
+            return _strings[_language].TryGetValue(key, out var text) ? text : $"[{key}]";
         }
     }
 }
