@@ -123,22 +123,30 @@ namespace Balloons.Tests
         {
             string tube = app.ToMap("Tube-C");
             Assert.True(Network.UploadDataX(0, "[]", null).Result);
-            File.AppendAllText(tube, "0;41\n0;41;101500;47.5;19.05;0;90;12.5;21.3;950.5;40;3.9;-70\n" +
-                                     "1;42;101500;47.51;19.06;0;90;12.5;21.3;955.5;40;3.9;\n1;43;broken\n");
-            app.UntilScreen("pin My balloon \"Alt: 602");
-            app.UntilScreen("pin  \"559");
-            string screen = app.Main(app.Host.Screen);
-            Assert.Contains("circle 500 m around 47.5 19.0", screen);
-            Assert.Contains("circle 1000 m around 47.5 19.0", screen);
-            Assert.Contains("<QNH: 1020.5>", screen);
-            var rows = Rows();
-            Assert.Contains(rows, m => m.deviceId == 41 && m.receiver == 41 && m.foreign == 0 && m.source == 1 && m.sent == 0 && m.pressure == 950.5f);
-            Assert.Contains(rows, m => m.deviceId == 42 && m.foreign == 1 && m.rssi == 0);
-            Assert.DoesNotContain(rows, m => m.deviceId == 43);
+            app.StopServer();
+            try
+            {
+                File.AppendAllText(tube, "0;41\n0;41;101500;47.5;19.05;0;90;12.5;21.3;950.5;40;3.9;-70\n" +
+                                         "1;42;101500;47.51;19.06;0;90;12.5;21.3;955.5;40;3.9;\n1;43;broken\n");
+                app.UntilScreen("pin My balloon \"Alt: 602");
+                app.UntilScreen("pin  \"559");
+                string screen = app.Main(app.Host.Screen);
+                Assert.Contains("circle 500 m around 47.5 19.0", screen);
+                Assert.Contains("circle 1000 m around 47.5 19.0", screen);
+                Assert.Contains("<QNH: 1020.5>", screen);
+                var rows = Rows();
+                Assert.Contains(rows, m => m.deviceId == 41 && m.receiver == 41 && m.foreign == 0 && m.source == 1 && m.sent == 0 && m.pressure == 950.5f);
+                Assert.Contains(rows, m => m.deviceId == 42 && m.foreign == 1 && m.rssi == 0);
+                Assert.DoesNotContain(rows, m => m.deviceId == 43);
 
-            File.AppendAllText(tube, "1;42;101501;47.52;19.07;0;90;12.5;21.3;955.5;40;3.9;-70\n");
-            app.UntilScreen("at 47.52 19.07");
-            Assert.DoesNotContain("at 47.51 19.06", app.Main(app.Host.Screen));
+                File.AppendAllText(tube, "1;42;101501;47.52;19.07;0;90;12.5;21.3;955.5;40;3.9;-70\n");
+                app.UntilScreen("at 47.52 19.07");
+                Assert.DoesNotContain("at 47.51 19.06", app.Main(app.Host.Screen));
+            }
+            finally
+            {
+                app.StartServer();
+            }
         }
 
         [Fact]
