@@ -3,6 +3,7 @@
 // changes, keeps the alerts the app shows, prints the top page as text and carries out a user's commands.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Balloons.Utilities;
@@ -30,6 +31,7 @@ namespace Balloons.Host
         public static AppHost Start(Action<string> output = null)
         {
             var host = new AppHost { Output = output };
+            Directory.CreateDirectory(Folders.AppData);
             Device.PlatformServices = host.Platform;
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
