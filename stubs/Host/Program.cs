@@ -9,6 +9,8 @@ namespace Balloons.Host
         {
             Console.WriteLine(AppHost.Help);
             var host = AppHost.Start(Console.WriteLine);
+            var close = Common.Closed;
+            Common.Closed = () => { close(); Environment.Exit(0); };
             string line;
             while (!host.Closed && (line = Console.ReadLine()) != null)
             {
