@@ -105,7 +105,6 @@ namespace Balloons.Tests
         {
             Login();
             Until(() => Main(() => Host.TopPage is UI.BluetoothPage), 20);
-            Main(() => 0);
         }
 
         /// <summary>A paired receiver whose lines the test appends; the map opened on it.</summary>

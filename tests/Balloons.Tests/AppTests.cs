@@ -182,7 +182,7 @@ namespace Balloons.Tests
             app.Do("back");
             Assert.IsType<BluetoothPage>(app.Main(() => app.Host.TopPage));
 
-            var link = BleTests.Connect("Tracker-Sleep", "");
+            BleTests.Connect("Tracker-Sleep", "");
             app.Do("sleep");
             Assert.Empty(Utilities.BluetoothHandler.ConnectedDevices);
         }
