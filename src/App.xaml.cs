@@ -27,8 +27,9 @@ namespace Balloons
         }
         public static async void PopToPage<T>() where T:ContentPage
         {
-            // Compares exact types, so a subclass of T does not stop the loop.
-            while (Navigation.ModalStack[Navigation.ModalStack.Count - 1].GetType() != typeof(T))
+            // Compares exact types, so a subclass of T does not stop the loop; with no T on the stack it
+            // stops when the stack is empty.
+            while (Navigation.ModalStack.Count > 0 && Navigation.ModalStack[Navigation.ModalStack.Count - 1].GetType() != typeof(T))
             {
                 await Navigation.PopModalAsync(false);
             }

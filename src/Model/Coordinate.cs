@@ -50,16 +50,22 @@ namespace Balloons.Model
 
             var ret = Math.Atan2(vector.Latitude, vector.Longitude) * (180 / Math.PI);
 
+            // The next course is measured from this position.
+            Longitude = longitude;
+            Latitude = latitude;
+
             return (int)ret;
         }
 
         public static bool operator ==(Coordinate a, Coordinate b)
         {
+            if (a is null || b is null) return ReferenceEquals(a, b);
             return a.Latitude == b.Latitude && a.Longitude == b.Longitude;
         }
 
         public static bool operator !=(Coordinate a, Coordinate b)
         {
+            if (a is null || b is null) return !ReferenceEquals(a, b);
             return a.Latitude != b.Latitude || a.Longitude != b.Longitude;
         }
 

@@ -130,6 +130,7 @@ namespace Balloons.Model
         public void SwitchType(DataPackageType type)
         {
             if (type == Type) return;
+            Type = type;
             switch (type)
             {
                 case DataPackageType.Bluetooth:
@@ -143,7 +144,7 @@ namespace Balloons.Model
 
         private void InitializeBluetooth()
         {
-
+            DeviceHandle.OnLocationUpdate -= OnLocationUpdate;
         }
 
         public void Update(string json)
@@ -161,6 +162,7 @@ namespace Balloons.Model
             Pressure = temp.Pressure;
             Humidity = temp.Humidity;
             Voltage = temp.Voltage;
+            RSSI = temp.RSSI;
 
         }
         public event OnLocationUpdated OnLocationUpdated;
@@ -174,6 +176,9 @@ namespace Balloons.Model
 
         private void OnLocationUpdate(Xamarin.Essentials.Location location)
         {
+            // No fix yet (the phone has no last known position).
+            if (location == null) return;
+
             Longitude = location.Longitude;
             Latitude = location.Latitude;
             Altitude = location.Altitude != null ? (double)location.Altitude : 0;

@@ -1,3 +1,4 @@
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Balloons.ViewModels;
@@ -26,7 +27,7 @@ namespace Balloons.UI
             _remember = false;
         }
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
 
@@ -37,10 +38,7 @@ namespace Balloons.UI
             }
 
             // Get password
-            if (Application.Current.Properties.ContainsKey("password"))
-            {
-                _password = Application.Current.Properties["password"].ToString();
-            }
+            _password = await SecureStorage.GetAsync("password") ?? _password;
 
             // Get remember
             if (Application.Current.Properties.ContainsKey("remember"))
@@ -67,8 +65,8 @@ namespace Balloons.UI
                 // Save username
                 if (Username.Text != "") { Application.Current.Properties["username"] = Username.Text; }
 
-                // Save password
-                if (Password.Text != "") { Application.Current.Properties["password"] = Password.Text; }
+                // Save password (in the phone's key store, not in the properties file)
+                if (Password.Text != "") { SecureStorage.SetAsync("password", Password.Text); }
 
                 // Save yes
                 Application.Current.Properties["remember"] = "1";
@@ -76,10 +74,11 @@ namespace Balloons.UI
             else
             {
                 Application.Current.Properties["username"] = "";
-                Application.Current.Properties["password"] = "";
+                SecureStorage.Remove("password");
                 Application.Current.Properties["remember"] = "0";
             }
 
+            Application.Current.Properties.Remove("password");
             Application.Current.SavePropertiesAsync();
         }
 

@@ -54,9 +54,10 @@ namespace Balloons.UI
                 // Result is true when the accept ("Yes") button was chosen.
                 if (task.Result)
                 {
-                    // The connection is closed before the base back handling runs.
+                    // The connection is closed before the base back handling pops the page; that
+                    // runs on the main thread, as navigation must (this continuation does not).
                     BluetoothHandler.CloseConnection();
-                    base.OnBackButtonPressed();
+                    Device.BeginInvokeOnMainThread(() => base.OnBackButtonPressed());
                 }
             });
             // Returning true cancels the default back navigation at once, so the page stays unless

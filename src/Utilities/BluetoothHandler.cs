@@ -146,7 +146,7 @@ namespace Balloons.Utilities
                     return;
                 }
 
-                var parts = data.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                var parts = data.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
                 if (parts.Length == 0)
                 {
@@ -169,10 +169,8 @@ namespace Balloons.Utilities
                 BluetoothMessageReceivedOld?.Invoke(rData, _coordinate);
 
 
-                if (parts.Length == 2)
-                {
-                    _message = parts[1];
-                }
+                // What follows the last line break starts the next packet.
+                _message = parts[parts.Length - 1];
             }
             // Not found yet
             else

@@ -44,7 +44,16 @@ namespace Balloons.Utilities
         {
             while (Initialized)
             {
-                var currentLocation = await Geolocation.GetLocationAsync(request, _cancellationSource.Token);
+                Location currentLocation;
+                try
+                {
+                    currentLocation = await Geolocation.GetLocationAsync(request, _cancellationSource.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    // Terminate cancelled the request.
+                    break;
+                }
 
                 if (currentLocation != null && (LastLocation == null || LastLocation.Timestamp != currentLocation.Timestamp))
                 {

@@ -40,9 +40,9 @@ namespace Balloons.Utilities
             if (str == "null" || string.IsNullOrEmpty(str))
                 return 0.0f;
 
-            str = str.Replace('.', ',');
+            str = str.Replace(',', '.');
 
-            if (float.TryParse(str, out var result))
+            if (float.TryParse(str, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var result))
                 return result;
 
             return 0.0f;

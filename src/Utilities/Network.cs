@@ -116,6 +116,7 @@ namespace Balloons.Utilities
             catch (Exception ex)
             {
                 string logMessage = ex.Message + "\n" + ex.StackTrace;
+                Xamarin.Forms.DependencyService.Get<ICommon>().Log(logMessage);
                 return string.Empty;
             }
         }

@@ -80,6 +80,7 @@ namespace Balloons.ViewModels
                 }
                 else
                 {
+                    IsSearching = false;
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Attention", "Connection failed...", "Ok");
                 }
             }
@@ -136,6 +137,7 @@ namespace Balloons.ViewModels
                         if (syncError != null)
                         {
                             errors.AddRange(syncError);
+                            this._common.Log(string.Join("\n", errors));
                             continue;
                         }
                         else

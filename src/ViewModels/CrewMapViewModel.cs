@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms;
 using Balloons.Model;
@@ -44,6 +45,7 @@ namespace Balloons.ViewModels
             this.FollowBtnText = "Follow";
             this.BGColor = Color.FromHex("#2D2D2D");
 
+            Start();
             Timer();
 
             _currentUser = Network.UserId;
@@ -80,11 +82,15 @@ namespace Balloons.ViewModels
             });
         }
 
-        private async void Timer()
+        private async void Timer(bool wait = false)
         {            
-            if (!_firstRun)
+            if (wait)
             {
                 await Task.Delay(5000);
+            }
+            if (_ct.IsCancellationRequested)
+            {
+                return;
             }
             try
             {
@@ -187,14 +193,20 @@ namespace Balloons.ViewModels
             catch (PermissionException)
             {
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                this._common.Log(e.Message);
             }
-            Timer();
+            Timer(true);
         }
 
         public void OnDisappearing()
         {
+            // Under the Menu the crew map goes on; once closed it stops.
+            if (App.Navigation.ModalStack.Any(p => p.BindingContext == this))
+                return;
+
+            Network.OnExternalPositions -= OnExternalPositions;
             Stop();
         }
 
@@ -222,25 +234,25 @@ namespace Balloons.ViewModels
                     await Task.Delay(sleepTime);
                     this.BGColor = Color.FromHex("#2D2D2D");
 
-                    if (_pinList.Count > 0)
+                    if (_sPinList.Count > 0)
                     {       
-                        for (int i = _pinList.Count - 1; i >= 0; i--)
+                        for (int i = _sPinList.Count - 1; i >= 0; i--)
                         {                            
-                            if (!_pinList[i].CheckLastUpdate())
+                            if (!_sPinList[i].CheckLastUpdate())
                             {
-                                _pinList.RemoveAt(i);
+                                _sPinList.RemoveAt(i);
                             }
                             else
                             {
-                                if (_pinList[i].Distance == 3)
+                                if (_sPinList[i].Distance == 3)
                                 {
                                     isIn25 = true;
                                 }
-                                if (_pinList[i].Distance == 2)
+                                if (_sPinList[i].Distance == 2)
                                 {
                                     isIn50 = true;
                                 }
-                                if (_pinList[i].Distance == 1)
+                                if (_sPinList[i].Distance == 1)
                                 {
                                     isIn75 = true;
                                 }

@@ -78,7 +78,12 @@ namespace Balloons.ViewModels
 
 		public void OnDisappearing()
 		{
+			// Under the Menu the map goes on; once closed it lets go of the handlers.
+			if (App.Navigation.ModalStack.Any(p => p.BindingContext == this))
+				return;
+
 			_msgHandler.OnMessageParsed -= OnMessageParsed;
+			Network.OnExternalPositions -= OnExternalPositions;
 
 			this.Stop();
 		}

@@ -29,13 +29,12 @@ namespace Balloons.ViewModels
         public void OnDBSave()
         {
             string result = System.IO.Path.Combine(_common.DownloadDirectory, $"BalloonsDB.db3");
-            if (File.Exists(result))
-                File.Delete(result);
 
             try
             {
                 string dbPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Messages.db3");
-                File.Copy(dbPath, result);
+                // Overwrites an earlier export only once the copy can be made.
+                File.Copy(dbPath, result, true);
 
                 Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Success", "Database successfully exported", "Ok");
             }

@@ -1,10 +1,13 @@
 // Stand-in for Xamarin.Essentials, the phone's platform services. MainThread hands on to Xamarin.Forms;
 // Geolocation is the phone's GPS receiver: a fix is the last line "lat lon [alt [speed m/s]]" of the
 // file that BALLOONS_GPS names (no file, no fix), about one a second. Gyroscope only stops.
+// SecureStorage is the phone's key store: a file of the app's own storage that only its owner may read.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -82,6 +85,40 @@ namespace Xamarin.Essentials
                 Speed = v.Length > 3 ? v[3] : (double?)null,
                 Timestamp = DateTimeOffset.Now
             };
+        }
+    }
+
+    public static class SecureStorage
+    {
+        private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "securestorage.json");
+
+        private static Dictionary<string, string> Read() => File.Exists(FilePath)
+            ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath))
+            : new Dictionary<string, string>();
+
+        private static void Write(Dictionary<string, string> values)
+        {
+            File.WriteAllText(FilePath, "");
+            File.SetUnixFileMode(FilePath, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
+        }
+
+        public static Task<string> GetAsync(string key) => Task.FromResult(Read().TryGetValue(key, out var value) ? value : null);
+
+        public static Task SetAsync(string key, string value)
+        {
+            var values = Read();
+            values[key] = value;
+            Write(values);
+            return Task.CompletedTask;
+        }
+
+        public static bool Remove(string key)
+        {
+            var values = Read();
+            bool removed = values.Remove(key);
+            Write(values);
+            return removed;
         }
     }
 

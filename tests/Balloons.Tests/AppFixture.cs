@@ -89,9 +89,10 @@ namespace Balloons.Tests
             {
                 while (Host.Alert != null)
                     Host.Command("answer");
-                while (App.Navigation.ModalStack.Count > 0)
-                    App.Navigation.PopModalAsync(false);
             });
+            // One page at a time, as the back button leaves them, so each gets its Disappearing.
+            while (Main(() => App.Navigation.ModalStack.Count) > 0)
+                Main(() => App.Navigation.PopModalAsync(false));
             Until(() => Main(() => Host.TopPage is UI.LoginPage));
         }
 

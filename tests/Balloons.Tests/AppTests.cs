@@ -73,6 +73,9 @@ namespace Balloons.Tests
             var next = app.Main(() => { var page = new LoginPage(); page.SendAppearing(); return page; });
             Assert.Equal("pilot@balloons.test", next.FindByName<Entry>("Username").Text);
             Assert.Equal("skyhigh", next.FindByName<Entry>("Password").Text);
+            string properties = Path.Combine(AppFixture.Dir, "data", "properties.json");
+            AppFixture.Until(() => File.ReadAllText(properties).Contains("pilot@balloons.test"));
+            Assert.DoesNotContain("skyhigh", File.ReadAllText(properties));
 
             app.Reset();
             app.Do("tick Remember", "tap Login");
@@ -153,6 +156,8 @@ namespace Balloons.Tests
         public void TrackersNearbyColourTheMap()
         {
             string tube = app.ToMap("Tube-D");
+            app.Do("tap Menu", "tap Back");
+            AppFixture.Until(() => app.Main(() => app.Host.TopPage is MapPage));
             File.AppendAllText(tube, "0;51\n0;51;101500;47.6;19.1;0;90;12.5;21.3;950;40;3.9;-70\n");
             app.UntilScreen("pin My balloon");
             File.AppendAllText(tube, "1;52;101500;47.6002;19.1;0;90;12.5;21.3;950;40;3.9;-70\n");
@@ -200,6 +205,7 @@ namespace Balloons.Tests
             Assert.NotEmpty(Utilities.BluetoothHandler.ConnectedDevices);
             app.Do("back", "answer Yes");
             AppFixture.Until(() => Utilities.BluetoothHandler.ConnectedDevices.Count == 0);
+            AppFixture.Until(() => app.Main(() => app.Host.TopPage is BluetoothPage));
         }
 
         [Fact]
@@ -211,6 +217,19 @@ namespace Balloons.Tests
             app.UntilScreen("pin My position \"Alt: 150 m\" at 47.7 19.2");
             Assert.Contains("circle 1000 m around 47.7 19.2", app.Main(app.Host.Screen));
             AppFixture.Until(() => Rows().Any(m => m.source == 2 && m.deviceId == 7 && m.lat == 47.7f && m.alt == 150), 20);
+
+            // A tracker the server knows, at the same place and height: the crew map's alarm.
+            float pressure = (float)(1020.5 / Math.Pow(1 + 150 * 0.0065 / 283.15, 5.257));
+            var near = new Message { ID = 2, created = DateTime.Now, deviceId = 91, receiver = 91, lat = 47.7f, lon = 19.2f, pressure = pressure, source = 1 };
+            Assert.True(Network.UploadDataX(90, "[" + near.Serialize() + "]", null).Result);
+            app.UntilScreen("background #C70039", 20);
+
+            // Closed, it stops reading the GPS and storing fixes.
+            app.Do("back");
+            System.Threading.Thread.Sleep(7000);
+            int stored = Rows().Count(m => m.source == 2);
+            System.Threading.Thread.Sleep(6000);
+            Assert.Equal(stored, Rows().Count(m => m.source == 2));
         }
 
         [Fact]
@@ -248,6 +267,8 @@ namespace Balloons.Tests
         public void SyncUploadsUnsentMessagesAndShowsWhatTheServerKnows()
         {
             app.ToMap("Tube-G");
+            app.Do("back", "pick Tube-G");
+            AppFixture.Until(() => app.Main(() => app.Host.TopPage is MapPage));
             var own = new Message { created = DateTime.Now, deviceId = 61, receiver = 61, lat = 47.8f, lon = 19.3f, pressure = 950, source = 1 };
             DatabaseInstance.DB.Insert(own).Wait();
             long id = own.ID;
@@ -260,6 +281,8 @@ namespace Balloons.Tests
                 Assert.True(Network.UploadDataX(99, "[" + other.Serialize() + "]", null).Result);
                 AppFixture.Until(() => DatabaseInstance.DB.GetMessageByIdAsync(id).Result.sent == 1, 20);
                 app.UntilScreen("pin  \"99\" at 47.9");
+                System.Threading.Thread.Sleep(500);
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(app.Main(app.Host.Screen), "pin  \"99\" at"));
                 Assert.Equal((1020.5f, 10f), (Network.CurrentQNH, Network.CurrentTmp));
                 Assert.True(Network.UploadDataX(99, "[]", null).Result);
                 var far = seen.Single(p => p.deviceId == 61);

@@ -78,6 +78,13 @@ namespace Balloons.Tests
             Assert.Equal(Enumerable.Range(firsts[0], 7 - firsts[0]), firsts);
             Assert.True(firsts[0] <= 2);
             Assert.All(OldPackets, p => Assert.Equal(8, p.Length));
+
+            // Line breaks that open or close a 20-byte chunk: packet 2 ends where chunk 3 begins,
+            // packets 3 and 4 end with chunks 4 and 5 (the first line only sets the framing).
+            string Line(int id, int length) => $"{id};" + new string('4', length - 16) + ";1;9;2;4;3;7\r\n";
+            Connect("Tracker-2", new string('x', 18) + "\r\n" + Line(1, 22) + Line(2, 20) + Line(3, 38) + Line(4, 20) + Line(5, 22) + Line(6, 22));
+            AppFixture.Until(() => OldPackets.Any(p => p[0] == "6"));
+            Assert.Equal(new[] { 2, 3, 4, 5, 6 }, OldPackets.Select(p => int.Parse(p[0])).Where(i => i >= 2));
         }
     }
 }

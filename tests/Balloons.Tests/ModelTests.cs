@@ -34,7 +34,7 @@ namespace Balloons.Tests
             var changed = new System.Collections.Generic.List<string>();
             shown.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
             shown.Update(json);
-            Assert.Equal((950.5, 21.3, "T7"), (shown.Pressure, shown.Temperature, shown.TrackerID));
+            Assert.Equal((950.5, 21.3, "T7", -70), (shown.Pressure, shown.Temperature, shown.TrackerID, shown.RSSI));
             Assert.Contains("Pressure", changed);
         }
 
@@ -42,14 +42,20 @@ namespace Balloons.Tests
         public void DevicePackageFollowsThePhonesGpsOnTheMainThreadUntilTerminated()
         {
             string gps = Environment.GetEnvironmentVariable("BALLOONS_GPS");
-            File.WriteAllText(gps, "47.1 19.1 200 10\n");
+            File.Delete(gps);
             var package = new DataPackage(DataPackageType.Device);
+            var switched = new DataPackage(DataPackageType.Bluetooth);
+            switched.SwitchType(DataPackageType.Device);
+            Assert.Equal(DataPackageType.Device, switched.Type);
+            switched.SwitchType(DataPackageType.Bluetooth);
+            File.WriteAllText(gps, "47.1 19.1 200 10\n");
             bool onMain = false;
             package.OnLocationUpdated += () => onMain = !app.Host.Platform.IsInvokeRequired;
             File.AppendAllText(gps, "47.2 19.2 210 20\n");
             AppFixture.Until(() => package.Latitude == 47.2 && onMain);
             Assert.Equal((19.2, 210.0), (package.Longitude, package.Altitude));
             Assert.Equal(20 * 1.94, package.Speed, 6);
+            Assert.Equal(0.0, switched.Latitude);
 
             DeviceHandler.Terminate();
             System.Threading.Thread.Sleep(1200);
@@ -59,13 +65,18 @@ namespace Balloons.Tests
         }
 
         [Fact]
-        public void CourseOverGroundIsTheAngleFromTheFirstPosition()
+        public void CourseOverGroundIsTheAngleFromThePreviousPosition()
         {
             var c = new Coordinate();
             Assert.Null(c.CalculateCOG(19.0, 47.0));
             Assert.Equal(90, c.CalculateCOG(19.0, 47.1));
-            Assert.Equal(0, c.CalculateCOG(19.1, 47.0));
-            Assert.Equal(-135, c.CalculateCOG(18.9, 46.9));
+            Assert.Equal(0, c.CalculateCOG(19.1, 47.1));
+            Assert.Equal(-135, c.CalculateCOG(19.0, 47.0));
+
+            Coordinate none = null;
+            Assert.True(none == null);
+            Assert.False(c == null);
+            Assert.True(c != null);
         }
 
         [Fact]
@@ -77,6 +88,8 @@ namespace Balloons.Tests
                 CultureInfo.CurrentCulture = new CultureInfo("hu-HU");
                 Assert.Equal(2.5f, "2.5".ParseFloatFromJSON());
                 Assert.Equal(2.5, "2,5".ParseDoubleFromJSON());
+                CultureInfo.CurrentCulture = new CultureInfo("en-US");
+                Assert.Equal(2.5f, "2.5".ParseFloatFromJSON());
             }
             finally
             {

@@ -119,7 +119,7 @@ namespace Balloons.Tests
             int r = form.Radius(34);
             form.Drag(new Point(c.X + r / 2, c.Y), new Point(c.X + r + 2, c.Y + r + 2));
             Assert.Equal(34, form.XBalloon);
-            form.Drag(new Point(c.X + r + 2, c.Y + r + 2), new Point(c.X - r - 2, c.Y - r - 2));
+            form.Drag(new Point(c.X + r, c.Y + r), new Point(c.X - r, c.Y - r));
             Assert.Equal(33, form.XBalloon);
         }
 
