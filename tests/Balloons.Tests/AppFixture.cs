@@ -24,6 +24,8 @@ namespace Balloons.Tests
 
         public AppFixture()
         {
+            // Each Bluetooth page the tests open keeps a sync loop that sleeps on a pool thread.
+            ThreadPool.SetMinThreads(64, 64);
             foreach (var (name, value) in new[] { ("XDG_DATA_HOME", "data"), ("BALLOONS_BT_DIR", "bt"), ("BALLOONS_BLE_DIR", "ble"), ("BALLOONS_DOWNLOADS", "downloads") })
                 Environment.SetEnvironmentVariable(name, Directory.CreateDirectory(Path.Combine(Dir, value)).FullName);
             Environment.SetEnvironmentVariable("BALLOONS_GPS", Path.Combine(Dir, "gps.txt"));
