@@ -24,16 +24,16 @@ namespace Balloons
 
     private System.Windows.Forms.Label PressEnter;     // Label with 'Press Enter' text
     private System.Windows.Forms.PictureBox m_Smiley;  // Instructions
-    static System.ValueType pTimeStart = new DateTime();      // Start Time
-    static System.ValueType pTimeEnd = new DateTime();        // End Time
+    static DateTime pTimeStart = new DateTime();      // Start Time
+    static DateTime pTimeEnd = new DateTime();        // End Time
     private System.Windows.Forms.Label Time;
     private System.Windows.Forms.PictureBox m_Smiley2;  // Instructions
 
 
 
-    static System.ValueType[] pBalloonRadius = new System.ValueType[35]; // Balloon Radii
-    static System.ValueType[] pBaloonCenter  = new System.ValueType[35]; // Balloon Centers
-    static System.ValueType[] pBaloonColor   = new System.ValueType[35]; // Balloon Colors
+    static int[] pBalloonRadius = new int[35]; // Balloon Radii
+    static Point[] pBaloonCenter  = new Point[35]; // Balloon Centers
+    static Color[] pBaloonColor   = new Color[35]; // Balloon Colors
     static Random pRand = new Random();           // Random # Generator for Balloon Params
 
     private System.Media.SoundPlayer pBurst;
@@ -411,12 +411,12 @@ private void Form1_MouseDown(object sender, System.Windows.Forms.MouseEventArgs 
 
 } //Form1_MouseDown
 
-private void Form1_MouseMove(object __unnamed000, MouseEventArgs e)
+private void Form1_MouseMove(object sender, MouseEventArgs e)
 {
   Point       curScreenPoint;  // current mouse location in screen coords
   if(ProgramMode != MODES.RUBBERBAND) return;
 
-  Point p = new Point(e.X,e.Y); curScreenPoint = p;
+  curScreenPoint = new Point(e.X,e.Y);
 
   if ( this.ClientRectangle.Contains(curScreenPoint) && isDrag )
   {
@@ -425,8 +425,7 @@ private void Form1_MouseMove(object __unnamed000, MouseEventArgs e)
     int rx = curScreenPoint.X - startPoint.X;
     int ry = curScreenPoint.Y - startPoint.Y;
 
-    Rectangle r = new Rectangle(startPoint.X,startPoint.Y,rx,ry);
-    RubberRect = r;
+    RubberRect = new Rectangle(startPoint.X,startPoint.Y,rx,ry);
     DrawReversibleFrameProc(RubberRect);
 
   }
@@ -437,13 +436,10 @@ private void Form1_MouseMove(object __unnamed000, MouseEventArgs e)
 void DrawReversibleFrameProc(Rectangle rr)
 {
   Rectangle    r = rr;
-  Color        color;
 
   r.Inflate(-2,-2);
-  color = this.BackColor;
-  ControlPaint.DrawReversibleFrame(rr,color,FrameStyle.Thick);
-  color = this.BackColor;
-  ControlPaint.DrawReversibleFrame(r,color,FrameStyle.Thick);
+  ControlPaint.DrawReversibleFrame(rr,this.BackColor,FrameStyle.Thick);
+  ControlPaint.DrawReversibleFrame(r,this.BackColor,FrameStyle.Thick);
  
 
 } //DrawReversibleFrameProc
@@ -459,10 +455,8 @@ void DrawReversibleLineProc(Point start, Point end)
 
   Point start2 = Point.Add(start,offSet);
   Point end2   = Point.Add(end,offSet);
-  Color sc = SystemColors.Control;
-  ControlPaint.DrawReversibleLine(start,end,sc);
-  sc = SystemColors.Control;
-  ControlPaint.DrawReversibleLine(start2,end2,sc);
+  ControlPaint.DrawReversibleLine(start,end,SystemColors.Control);
+  ControlPaint.DrawReversibleLine(start2,end2,SystemColors.Control);
 }
 void ZoomPaint()
 {
@@ -478,13 +472,13 @@ void Form1_PlaceBalloon(int i)
 
 bool Form1_IsUp(int i)
 {
-  return i >= 0 && i < 35 && pBaloonCenter[i] is Point p && p != new Point(-1,-1);
+  return i >= 0 && i < 35 && pBaloonCenter[i] != new Point(-1,-1);
 } //Form1_IsUp
 
 Rectangle Form1_BalloonRect(int i)
 {
-  Point p = (Point)pBaloonCenter[i];
-  int   r = (int)pBalloonRadius[i];
+  Point p = pBaloonCenter[i];
+  int   r = pBalloonRadius[i];
 
   return new Rectangle(p.X-r,p.Y-r,2*r,2*r);
 } //Form1_BalloonRect
@@ -519,7 +513,7 @@ private void Form1_OnPaint(object sender, System.Windows.Forms.PaintEventArgs e)
   {
     if(!Form1_IsUp(i)) continue;
     Rectangle rr = Form1_BalloonRect(i);
-    using(Brush b = new SolidBrush((Color)pBaloonColor[i]))
+    using(Brush b = new SolidBrush(pBaloonColor[i]))
       e.Graphics.FillEllipse(b,rr);
     e.Graphics.DrawEllipse(Pens.Black,rr);
   }
@@ -561,8 +555,8 @@ private void Form1_ProcessClick(object sender, System.Windows.Forms.MouseEventAr
 {
   if(!Form1_IsUp(topBalloon)) return;
 
-  Point p = (Point)pBaloonCenter[topBalloon];
-  int   r = (int)pBalloonRadius[topBalloon];
+  Point p = pBaloonCenter[topBalloon];
+  int   r = pBalloonRadius[topBalloon];
   int   dx = e.X-p.X;
   int   dy = e.Y-p.Y;
 
@@ -596,7 +590,7 @@ private void Form1_BurstBalloon(int n)
   {
     firsttada = false;
     pTimeEnd  = DateTime.Now;
-    Time.Text = ((int)((DateTime)pTimeEnd - (DateTime)pTimeStart).TotalSeconds).ToString();
+    Time.Text = ((int)(pTimeEnd - pTimeStart).TotalSeconds).ToString();
     pSmiley.Play();
   }
   Invalidate();

@@ -13,8 +13,8 @@ namespace Balloons.Tests
         const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
         public int XBalloon => (int)typeof(Form1).GetField("topBalloon", Any).GetValue(this);
-        public Point Center(int i) => (Point)((ValueType[])typeof(Form1).GetField("pBaloonCenter", Any).GetValue(null))[i];
-        public int Radius(int i) => (int)((ValueType[])typeof(Form1).GetField("pBalloonRadius", Any).GetValue(null))[i];
+        public Point Center(int i) => ((Point[])typeof(Form1).GetField("pBaloonCenter", Any).GetValue(null))[i];
+        public int Radius(int i) => ((int[])typeof(Form1).GetField("pBalloonRadius", Any).GetValue(null))[i];
         public string TimeText => Controls["Time"].Text;
 
         public void PaintNow() { using (var g = CreateGraphics()) OnPaint(new PaintEventArgs(g, ClientRectangle)); }
