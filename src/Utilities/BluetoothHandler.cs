@@ -135,12 +135,12 @@ namespace Balloons.Utilities
         {
             string data = e.Characteristic.StringValue;
 
-            int characteristic = data.IndexOf("\r\n");
+            int lineBreak = data.IndexOf("\r\n");
 
             // found
             if (_recording)
             {
-                if (characteristic == -1)
+                if (lineBreak == -1)
                 {
                     _message += data;
                     return;
@@ -175,16 +175,16 @@ namespace Balloons.Utilities
             // Not found yet
             else
             {
-                if (characteristic == data.Length - 2)
+                if (lineBreak == data.Length - 2)
                 {
                     _recording = true;
                     return;
                 }
 
-                if (characteristic == -1)
+                if (lineBreak == -1)
                     return;
 
-                _message = data.Remove(0, characteristic + 2);
+                _message = data.Remove(0, lineBreak + 2);
                 _recording = true;
             }
         }

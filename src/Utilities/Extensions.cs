@@ -11,10 +11,10 @@ namespace Balloons.Utilities
 
         public static Coordinate Normalize(this Coordinate c)
         {
-            double num = c.Magnitude;
-            if (num > 1E-05f)
-                return c / num;
-            return new Coordinate(0.0, 0.0, 0.0);
+            double magnitude = c.Magnitude;
+            if (magnitude > 1E-05f)
+                return c / magnitude;
+            return Coordinate.Zero;
         }
 
         public static string ParseStrFromJSON(this string str)

@@ -32,7 +32,7 @@ namespace Balloons.Utilities
             };
         }
 
-        public static async Task<(int Success, string JsonResponse)> Login(string username, string password)
+        public static async Task<(int Status, string Error)> Login(string username, string password)
         {
             Dictionary<string, string> loginData = new Dictionary<string, string>
             {

@@ -39,20 +39,20 @@ namespace Balloons.ViewModels
 
         public async void OnLoginButtonClicked(string username, string password)
         {
-            (int, string) result = await Network.Login(username, password);
-            if (result.Item1 == 0)
+            var result = await Network.Login(username, password);
+            if (result.Status == 0)
             {
                 await App.Navigation.PushModalAsync(new UI.BluetoothPage(), false);
             }
             else
             {
-                if (result.Item2 == "NR")
+                if (result.Error == "NR")
                 {
                     this.ErrorText = LocalizationManager.GetString("LoginErrorText");
                 }
                 else
                 {
-                    this.ErrorText = result.Item2;
+                    this.ErrorText = result.Error;
                 }
             }
         }

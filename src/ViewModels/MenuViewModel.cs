@@ -28,13 +28,13 @@ namespace Balloons.ViewModels
 
         public void OnDBSave()
         {
-            string result = System.IO.Path.Combine(_common.DownloadDirectory, $"BalloonsDB.db3");
+            string exportPath = System.IO.Path.Combine(_common.DownloadDirectory, "BalloonsDB.db3");
 
             try
             {
                 string dbPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Messages.db3");
                 // Overwrites an earlier export only once the copy can be made.
-                File.Copy(dbPath, result, true);
+                File.Copy(dbPath, exportPath, true);
 
                 Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Success", "Database successfully exported", "Ok");
             }
