@@ -173,7 +173,7 @@ namespace Balloons.ViewModels
                             receiver = this._currentUser,
                             foreign = 0,
                             source = 2,
-                            sent = 0
+                            sent = (int)MessageUploadStatus.NotUploaded
                         };
                     }
                     catch (Exception e)
@@ -350,7 +350,7 @@ namespace Balloons.ViewModels
                 Position currentPosition = new Position(msg.lat, msg.lon);
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    if (msg.foreign == 0)
+                    if (msg.foreign == (int)LabelType.BALLOON)
                     {
                         this.ownLat = msg.lat;
                         this.ownLon = msg.lon;
@@ -404,7 +404,7 @@ namespace Balloons.ViewModels
             else
             {
                 
-                if (msg.foreign == 0)
+                if (msg.foreign == (int)LabelType.BALLOON)
                 {
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
@@ -456,25 +456,25 @@ namespace Balloons.ViewModels
             else
             {
                 //Point My position
-                var P1a = this.ownLat * 3.14159 / 180;
-                var P1b = this.ownLon * 3.14159 / 180;
+                var lat1 = this.ownLat * 3.14159 / 180;
+                var lon1 = this.ownLon * 3.14159 / 180;
                 var rP1 = this.ownAlt + 6370000;
 
-                var p1X = rP1 * Math.Cos(P1a) * Math.Sin(P1b);
-                var p1Y = rP1 * Math.Sin(P1a);
-                var p1Z = rP1 * Math.Cos(P1a) * Math.Cos(P1b);
+                var p1X = rP1 * Math.Cos(lat1) * Math.Sin(lon1);
+                var p1Y = rP1 * Math.Sin(lat1);
+                var p1Z = rP1 * Math.Cos(lat1) * Math.Cos(lon1);
 
                 //Point 2
-                var P2a = lat * 3.14159 / 180;
-                var P2b = lon * 3.14159 / 180;
+                var lat2 = lat * 3.14159 / 180;
+                var lon2 = lon * 3.14159 / 180;
                 var rP2 = alt + 6370000;
 
-                var p2X = rP2 * Math.Cos(P2a) * Math.Sin(P2b);
-                var p2Y = rP2 * Math.Sin(P2a);
-                var p2Z = rP2 * Math.Cos(P2a) * Math.Cos(P2b);
+                var p2X = rP2 * Math.Cos(lat2) * Math.Sin(lon2);
+                var p2Y = rP2 * Math.Sin(lat2);
+                var p2Z = rP2 * Math.Cos(lat2) * Math.Cos(lon2);
 
                 // Distance
-                double? distance = Math.Sqrt(Math.Pow(p1X - p2X, 2) + Math.Pow(p1Y - p2Y, 2) + Math.Pow(p1Z - p2Z, 2));
+                double distance = Math.Sqrt(Math.Pow(p1X - p2X, 2) + Math.Pow(p1Y - p2Y, 2) + Math.Pow(p1Z - p2Z, 2));
                 _common.Log("Distance: " + distance.ToString());
                 if (distance < 25)
                 {

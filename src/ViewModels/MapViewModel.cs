@@ -205,22 +205,22 @@ namespace Balloons.ViewModels
 				{
 					for (int i = 0; i < positions.Count; i++)
 					{
-						if (positions[i].Source == 1)
+						if (positions[i].Source == (int)MessageSource.Bluetooth)
 						{
 							var knownBall = _pinList.FirstOrDefault(p => p.DeviceId == positions[i].deviceId);
 							if (knownBall == null)
 							{
-								var position2 = new Position(positions[i].Latitude, positions[i].Longitude);
-								int distance2 = CheckDistance(positions[i].Latitude, positions[i].Longitude, positions[i].Altitude);
+								var position = new Position(positions[i].Latitude, positions[i].Longitude);
+								int distance = CheckDistance(positions[i].Latitude, positions[i].Longitude, positions[i].Altitude);
 
 								this._sPinList.Add(new PinHolder(positions[i].deviceId, new Pin()
 								{
 									Label = positions[i].deviceId.ToString(),
 									Anchor = new Point(0.5, 0.5),
 									Icon = BitmapDescriptorFactory.FromBundle("c_r_48.png"),
-									Position = position2,
+									Position = position,
 									ZIndex = 10,
-								}, distance2));
+								}, distance));
 							}
 							else
 								continue;
