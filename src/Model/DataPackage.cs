@@ -1,5 +1,5 @@
 using System;
-using DeviceHandle = Balloons.Utilities.DeviceHandler;
+using Balloons.Utilities;
 using Xamarin.Forms.GoogleMaps;
 using Position = Xamarin.Forms.GoogleMaps.Position;
 using Newtonsoft.Json;
@@ -144,7 +144,7 @@ namespace Balloons.Model
 
         private void InitializeBluetooth()
         {
-            DeviceHandle.OnLocationUpdate -= OnLocationUpdate;
+            DeviceHandler.OnLocationUpdate -= OnLocationUpdate;
         }
 
         public void Update(string json)
@@ -168,10 +168,10 @@ namespace Balloons.Model
         public event OnLocationUpdated OnLocationUpdated;
         private void InitializeDevice()
         {
-            if (!DeviceHandle.Initialized) DeviceHandle.Initialize();
-            OnLocationUpdate(DeviceHandle.LastLocation);
-            DeviceHandle.OnLocationUpdate -= OnLocationUpdate;
-            DeviceHandle.OnLocationUpdate += OnLocationUpdate;
+            if (!DeviceHandler.Initialized) DeviceHandler.Initialize();
+            OnLocationUpdate(DeviceHandler.LastLocation);
+            DeviceHandler.OnLocationUpdate -= OnLocationUpdate;
+            DeviceHandler.OnLocationUpdate += OnLocationUpdate;
         }
 
         private void OnLocationUpdate(Xamarin.Essentials.Location location)

@@ -23,15 +23,14 @@ namespace Balloons.Utilities
 
         public void Add<T>(int senderID, string error, List<T> data, Action<SimpleJSON.JSONArray> action) where T : ISerializable
         {
-            string con = "[";
+            string json = "[";
             foreach (T item in data)
             {
-                ISerializable ser = (ISerializable)item;
-                con += $"{ser.Serialize()},";
+                json += $"{item.Serialize()},";
             }
-            con = (data.Count > 0 ? con.Substring(0, con.Length - 1) : con) + "]";
+            json = (data.Count > 0 ? json.Substring(0, json.Length - 1) : json) + "]";
 
-            _syncQueue.Enqueue(new DataHolder { SenderID = senderID, Data = con, Error = error, Action = action });
+            _syncQueue.Enqueue(new DataHolder { SenderID = senderID, Data = json, Error = error, Action = action });
         }
         public async Task<List<string>> StartSync()
         {
